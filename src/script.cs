@@ -89,15 +89,15 @@ namespace WinAutomation.Actions.Runtime
 					try {
 						{
 							var argCompareToVariant = _Variables["buttonpressed"];
-							var argCondVariant = new WinAutomation.Shared.Runtime.Variants.TextVariant ("OK");
-							// The button text is compared exactly with "OK".
+							var argCondVariant = new WinAutomation.Shared.Runtime.Variants.TextVariant ("Cancel");
+							// The button text is compared exactly with "Cancel".
 							verdictOfConditional = WinAutomation.Actions.Runtime.Conditionals.If(argCompareToVariant, argCondVariant, WinAutomation.Actions.Runtime.Conditionals.CompareToVariantCondition.Equals, false);
 						}
 					} catch (JobExecutionSuspendedException) {
 					}
 					if (CompiledJob.JobRequestedToStop)
 						throw new JobExecutionSuspendedException(RequestedJobExecutionStateEnum.Stopped);
-					// When the comparison holds, the job ends here with exit code 0 and no
+					// When the dialog was cancelled, the job ends here with exit code 0 and no
 					// message, before any files are listed.
 					if (verdictOfConditional)
 					{
