@@ -331,7 +331,7 @@ namespace WinAutomation.Actions.Runtime
 			{
 				// Only the simple name before the first comma is compared, so any loaded assembly
 				// with that name satisfies the request whatever its version.
-				if (args.Name.Substring(0, args.Name.IndexOf(",")) == loadedAssembly.GetName().Name)
+				if (args.Name.Split(',')[0] == loadedAssembly.GetName().Name)
 				{
 					return loadedAssembly;
 				}
@@ -351,12 +351,14 @@ namespace WinAutomation.Actions.Runtime
 			{
 				try
 				{
-					var resourceStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resname);
-					// The stream is rewound so that the whole resource is read from its start.
-					resourceStream.Position = 0;
-					var buf = new byte[resourceStream.Length];
-					resourceStream.Read(buf, 0, buf.Length);
-					System.Reflection.Assembly.Load(buf);
+					using (var resourceStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resname))
+					{
+						// The stream is rewound so that the whole resource is read from its start.
+						resourceStream.Position = 0;
+						var buf = new byte[resourceStream.Length];
+						resourceStream.Read(buf, 0, buf.Length);
+						System.Reflection.Assembly.Load(buf);
+					}
 				}
 				catch (BadImageFormatException) { }
 			}
