@@ -432,26 +432,16 @@ namespace WinAutomation.Actions.Runtime
 			{
 				get
 				{
-					var lockTaken = false;
-					var mon = _SyncObject;
-					try {
-						System.Threading.Monitor.Enter(mon, ref lockTaken);
+					lock (_SyncObject)
+					{
 						return _IsNotifierOpen;
-					} finally {
-						if (lockTaken)
-							System.Threading.Monitor.Exit(mon);
 					}
 				}
 				set
 				{
-					var lockTaken = false;
-					var mon = _SyncObject;
-					try {
-						System.Threading.Monitor.Enter(mon, ref lockTaken);
+					lock (_SyncObject)
+					{
 						_IsNotifierOpen = value;
-					} finally {
-						if (lockTaken)
-							System.Threading.Monitor.Exit(mon);
 					}
 				}
 			}
