@@ -478,7 +478,7 @@ namespace WinAutomation.Actions.Runtime
 					{
 						System.Windows.Forms.MessageBox.Show("Robot failed to start due to an internal error.", "'" + System.IO.Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly().Location) + "' failed to start", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 					}
-					catch (System.InvalidOperationException ex)
+					catch (System.InvalidOperationException)
 					{
 					}
 				}
@@ -495,7 +495,7 @@ namespace WinAutomation.Actions.Runtime
 					{
 						System.Windows.Forms.MessageBox.Show("Error in action " + runResult.FailedAction + ": " + runResult.ErrorMessage, "'" + System.IO.Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly().Location) + "' failed to complete", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 					}
-					catch (System.InvalidOperationException ex)
+					catch (System.InvalidOperationException)
 					{
 					}
 				}
